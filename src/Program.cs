@@ -21,14 +21,13 @@ namespace NetWork{
 					System.Net.IPHostEntry IPE=System.Net.Dns.GetHostByName(work[1]);
 					System.Net.Sockets.Socket socket=new System.Net.Sockets.Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);//创建Socket
 					socket.Connect(IPE.AddressList[0].ToString(),int.Parse(work[2]));
-					// The character count equals the ASCII byte count, so the receiver can use it
+					// The length is the UTF-8 byte count, not the character count, so the receiver can use it
 					// as a byte total. For example, "Hello" sends "5".
-					SendMessage=System.Text.Encoding.ASCII.GetBytes(work[3].Length.ToString());
+					// A newline follows, so the receiver finds where the length ends even when the text comes with it.
+					SendMessage=System.Text.Encoding.ASCII.GetBytes(System.Text.Encoding.UTF8.GetByteCount(work[3])+"\n");
 					socket.Send(SendMessage);
-					// The length is sent with no delimiter, so this pause is what keeps it apart
-					// from the text; if both arrive in one receive, the number cannot be parsed.
 					Thread.Sleep(100);
-					SendMessage=System.Text.Encoding.ASCII.GetBytes(work[3]);
+					SendMessage=System.Text.Encoding.UTF8.GetBytes(work[3]);
 					socket.Send(SendMessage);
 					socket.Shutdown(SocketShutdown.Both);
 					Thread.Sleep(10);
@@ -41,7 +40,9 @@ namespace NetWork{
 					listener.Bind(localEndPoint);//绑定这个地址
 					listener.Listen(0);
 					Socket client=listener.Accept();
-					client.Receive(GetSize);
+					int n=0;
+					while(client.Receive(GetSize,n,1,SocketFlags.None)==1&&GetSize[n]!='\n')
+						n++;//逐字节读取长度,直到换行
 					int size=int.Parse(System.Text.Encoding.Default.GetString(GetSize));
 					// A negative length ends up in the catch below.
 					if(size<0)
@@ -64,9 +65,11 @@ namespace NetWork{
 					listener.Close();
 				}
 			}
-			catch
+			catch(Exception e)
 			{
 				Console.WriteLine("未知错误");
+				Console.Error.WriteLine(e.Message);
+				Environment.ExitCode=1;
 			}
 		}
 	}

@@ -59,13 +59,15 @@ namespace NetWork.Tests{
 		[Fact]
 		public void GetPrintsWhatSendSends()
 		{
-			Assert.Equal("Hello world"+N,Get(p=>Run("send","127.0.0.1",p,"Hello world")));
+			Assert.Equal("Hello 世界"+N,Get(p=>Run("send","127.0.0.1",p,"Hello 世界")));
+			// The length's digits split across receives, and the text in the same receive as its end.
+			Assert.Equal("Hello world"+N,Get(p=>Raw(p,"1","1\nHello world")));
 		}
 		[Fact]
 		public void Errors()
 		{
 			Assert.Equal("未知错误"+N,Get(p=>Raw(p,"-1")));
-			Assert.Equal("abc"+N,Get(p=>Raw(p,"10","abc")));
+			Assert.Equal("abc"+N,Get(p=>Raw(p,"10\n","abc")));
 			StringWriter o=Capture();
 			Run();
 			Assert.Equal("未知错误"+N,o.ToString());
